@@ -53,9 +53,9 @@ namespace MobileApp.Pages
                         LabelMessage.Text = msg;
                         if (SwitchRememberMe.IsToggled)
                         {
-                            Task<int> saveTask = App.UserDataBase.SaveItemAsync(result);
                             //在本地库中，保存原始密码
                             result.Password = EntryPassword.Text;
+                            Task<int> saveTask = App.UserDataBase.SaveItemAsync(result);
                             int dbResult = await saveTask;
                             if (dbResult > 0)
                             {

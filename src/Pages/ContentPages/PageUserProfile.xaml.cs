@@ -1,4 +1,4 @@
-using AppDataBaseNamespace;
+using MobileApp.Data;
 using MobileApp.ProfileEntities;
 using System;
 using Xamarin.Forms;

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.ObjectModel;
 using MobileApp.Pages.ContentPages;
-using MobileApp.ContentViews;
 using MobileApp.KnowledgeBaseEntities;
-using Octane.Xamarin.Forms.VideoPlayer;
+using Octane.Xam.VideoPlayer;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
