@@ -21,12 +21,14 @@ namespace Phone
     public class TextPhone : IPlatformServices
     {
         static readonly object alertSubscriber = new object();
-        static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(300);
+        static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(150);
+        static readonly TimeSpan Longest = TimeSpan.FromSeconds(10);
         readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
         readonly StringBuilder output = new StringBuilder();
         readonly Thread thread;
         App app;
         Page shown;
+        int running;
 
         public TextPhone()
         {
@@ -82,10 +84,13 @@ namespace Phone
                 work.Add(() =>
                 {
                     Do(action);
+                    var until = DateTime.UtcNow + Longest;
                     do
                     {
-                        while (work.TryTake(out var next, Quiet))
-                            Do(next);
+                        // The app's async void handlers still running wait for their work too.
+                        while (work.TryTake(out var next, Quiet) || (running > 0 && DateTime.UtcNow < until))
+                            if (next != null)
+                                Do(next);
                         Show();
                     } while (work.Count > 0);
                     screen = Screen();
@@ -334,6 +339,10 @@ namespace Phone
             }
 
             public override SynchronizationContext CreateCopy() => this;
+
+            public override void OperationStarted() => Interlocked.Increment(ref phone.running);
+
+            public override void OperationCompleted() => Interlocked.Decrement(ref phone.running);
         }
     }
 
