@@ -129,6 +129,7 @@ namespace Phone
                 top.SendAppearing();
             }
             top.Layout(new Rectangle(0, 0, App.ScreenWidth, App.ScreenHeight));
+            // Layout may replace content (LandingPage builds a new grid), so enable the new views too.
             Enable();
         }
 
