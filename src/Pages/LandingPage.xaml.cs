@@ -24,9 +24,8 @@ namespace MobileApp.Pages
 
 		public LandingPage()
 		{
-			// Arguments go in height, width order while GenerateGrid takes width, height, so the
-			// initial orientation is inverted; LayoutChildren rebuilds it with the real size.
-			Grid grid = GenerateGrid (App.ScreenHeight, App.ScreenWidth);
+			// The first grid follows the screen size; LayoutChildren rebuilds it with the real size.
+			Grid grid = GenerateGrid (App.ScreenWidth, App.ScreenHeight);
 
 			Content = grid;
 

@@ -1,4 +1,6 @@
+using MobileApp.Pages;
 using MobileApp.ProfileEntities;
+using Xamarin.Forms;
 using Xunit;
 
 namespace MobileApp.Tests
@@ -8,6 +10,17 @@ namespace MobileApp.Tests
     /// </summary>
     public class RuleTests : PhoneTest
     {
+        [Fact]
+        public void FirstTileGridFollowsScreenOrientation()
+        {
+            foreach (var (width, height, rows, columns) in new[] { (360.0, 640.0, 3, 2), (640.0, 360.0, 2, 3) })
+            {
+                (App.ScreenWidth, App.ScreenHeight) = (width, height);
+                var grid = (Grid)new LandingPage().Content;
+                Assert.Equal((rows, columns), (grid.RowDefinitions.Count, grid.ColumnDefinitions.Count));
+            }
+        }
+
         [Fact]
         public void LoginErrors()
         {
