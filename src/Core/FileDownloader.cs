@@ -22,6 +22,7 @@ namespace MobileApp.Core
     public void InitializeDownload(string url, string filePath)
     {
       File = CrossDownloadManager.Current.CreateDownloadFile(url);
+      CrossDownloadManager.Current.PathNameForDownloadedFile = file => filePath;
     }
     /// <summary>
     /// Acts on File, so InitializeDownload must run first to create it.

@@ -1,5 +1,6 @@
 // Stand-in for the download manager plug-in: one manager that fetches each started file with
-// HttpClient into the system temp folder. There is no mobile network here, so that flag is unused.
+// HttpClient to the path that PathNameForDownloadedFile names, else into the system temp folder.
+// There is no mobile network here, so that flag is unused.
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -20,6 +21,8 @@ namespace Plugin.DownloadManager
     {
         static readonly HttpClient client = new HttpClient();
         readonly ObservableCollection<IDownloadFile> queue = new ObservableCollection<IDownloadFile>();
+
+        public Func<IDownloadFile, string> PathNameForDownloadedFile { get; set; }
 
         public event NotifyCollectionChangedEventHandler CollectionChanged
         {
@@ -54,7 +57,7 @@ namespace Plugin.DownloadManager
                 var token = file.Cancel.Token;
                 token.ThrowIfCancellationRequested();
                 file.Status = DownloadFileStatus.RUNNING;
-                var path = Path.Combine(Path.GetTempPath(), Path.GetFileName(new Uri(file.Url).AbsolutePath));
+                var path = PathNameForDownloadedFile?.Invoke(file) ?? Path.Combine(Path.GetTempPath(), Path.GetFileName(new Uri(file.Url).AbsolutePath));
                 using (var response = await client.GetAsync(file.Url, HttpCompletionOption.ResponseHeadersRead, token))
                 using (var body = await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync())
                 using (var output = File.Create(path))
@@ -89,6 +92,7 @@ namespace Plugin.DownloadManager.Abstractions
     public interface IDownloadManager
     {
         event NotifyCollectionChangedEventHandler CollectionChanged;
+        Func<IDownloadFile, string> PathNameForDownloadedFile { get; set; }
         IDownloadFile CreateDownloadFile(string url);
         void Start(IDownloadFile file, bool mobileNetworkAllowed);
         void Abort(IDownloadFile file);

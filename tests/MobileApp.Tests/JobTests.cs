@@ -74,8 +74,17 @@ namespace MobileApp.Tests
             Assert.Contains("v/112.mp4 Playing", Screen);
             var history = Api.GetVideoPlayHistory(App.CurrentToken, out _, out _).Single(h => h.LessonId == 11);
             Assert.Equal(65m, history.PlayedSeconds);
+            // Each video played after next or previous gets its own record and its own total.
+            foreach (var (tap, seconds) in new[] { ("tap 下一曲", "end 30"), ("tap 上一曲", "end 10") })
+            {
+                var record = App.CurrentVideoRecordId;
+                Run(tap, seconds);
+                Assert.NotEqual(record, App.CurrentVideoRecordId);
+            }
+            history = Api.GetVideoPlayHistory(App.CurrentToken, out _, out _).Single(h => h.LessonId == 11);
+            Assert.Equal(105m, history.PlayedSeconds);
             Run("back", "back", "back", "back");
-            Assert.Contains("Label: 七天内已练习： 1分钟5秒", Run("tap 学习进度"));
+            Assert.Contains("Label: 七天内已练习： 1分钟45秒", Run("tap 学习进度"));
             Assert.Contains("Label: 空弦练习", Screen);
         }
 

@@ -1,4 +1,7 @@
+using System;
+using System.Threading.Tasks;
 using MobileApp.Pages;
+using MobileApp.Pages.ContentPages;
 using MobileApp.ProfileEntities;
 using Xamarin.Forms;
 using Xunit;
@@ -19,6 +22,16 @@ namespace MobileApp.Tests
                 var grid = (Grid)new LandingPage().Content;
                 Assert.Equal((rows, columns), (grid.RowDefinitions.Count, grid.ColumnDefinitions.Count));
             }
+        }
+
+        [Fact]
+        public void VideoAreaLayoutSettlesInPortrait()
+        {
+            var page = new FormsNativeVideoPlayer();
+            Application.Current.MainPage = page;
+            Assert.True(Task.Run(() => Run("size 360 640")).Wait(TimeSpan.FromSeconds(30)), "layout never settles");
+            var area = ((StackLayout)page.Content).Children[0];
+            Assert.Equal((180.0, 320.0), (area.WidthRequest, area.HeightRequest));
         }
 
         [Fact]

@@ -26,11 +26,9 @@ namespace MobileApp.Pages.ContentPages
 
 		protected override void LayoutChildren(double x, double y, double width, double height)
 		{
-			videoPlayer.WidthRequest = App.ScreenWidth;
-			videoPlayer.HeightRequest = App.ScreenHeight;
 			// Wider than tall is landscape, so the area fills the screen; in portrait it takes
-			// half the width and half the height. A square size matches neither branch and keeps
-			// the full size set just above.
+			// half the width and half the height. A square size takes the full size too. Each
+			// size is set once a pass, as a change to it starts another layout.
 			if (width > height)
 			{
 				videoPlayer.WidthRequest = App.ScreenWidth;
@@ -40,6 +38,11 @@ namespace MobileApp.Pages.ContentPages
 			{
 				videoPlayer.WidthRequest = App.ScreenWidth/2.0;
 				videoPlayer.HeightRequest = App.ScreenHeight/2.0;
+			}
+			else
+			{
+				videoPlayer.WidthRequest = App.ScreenWidth;
+				videoPlayer.HeightRequest = App.ScreenHeight;
 			}
 
 			// Sizes must be set before the base pass, so the children are measured with the

@@ -45,9 +45,9 @@ namespace MobileApp.Pages.ContentPages
                         if (!result.Success)
                         {
                             await DisplayAlert("提示", result.Msg, "关闭");
-                            // Replacing MainPage does not end this method: the layout below is
-                            // still built, and with histories from the failed call.
+                            // The page is left, so the layout below is not built.
                             Application.Current.MainPage = new LoginPage();
+                            return;
                         }
                         else
                         {
@@ -124,7 +124,8 @@ namespace MobileApp.Pages.ContentPages
                 await DisplayAlert("提示", "您的网络连接存在问题，请稍后重试", "关闭");			
             }
 
-            // Set in every path, so the page gets whatever was built, possibly an empty layout.
+            // Set in every path but the move to the login page, so the page gets whatever was
+            // built, possibly an empty layout.
             Content = stackWrapper;
         }
 	}

@@ -44,13 +44,15 @@ namespace MobileApp.Pages.ContentPages
                     {
                         // The token may have expired. On success, re-checking the saved login is
                         // expected to refresh App.CurrentToken, which the retry below depends on.
-                        // On failure, the user is told why and sent to the login page.
+                        // On failure, the user is told why and sent to the login page, and the
+                        // page is not built.
                         var checkResult = await App.CheckSavedUser();
                         if (!checkResult.Success)
                         {
                             await DisplayAlert("提示", checkResult.Msg, "关闭");
 
                             Application.Current.MainPage = new LoginPage();
+                            return;
                         }
                         else
                         {
@@ -290,9 +292,14 @@ namespace MobileApp.Pages.ContentPages
                 if (service != null)
                 {
                     // The server logout runs before the local state is cleared. If it throws, the
-                    // catch skips all local clearing and the navigation below, so the user stays
-                    // signed in on the device.
-                    service.UserLogout(App.AccountId, App.ContactId);
+                    // user is still signed out on the device below.
+                    try
+                    {
+                        service.UserLogout(App.AccountId, App.ContactId);
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
 
                 // Every piece of session state is reset: ids go back to 0, the token to Guid.Empty

@@ -16,8 +16,8 @@ namespace MobileApp.Pages.ContentPages
     public partial class PageVideo : ContentPage
     {
         /// <summary>
-        /// Accumulated seconds watched on this page; each completed playback adds its final
-        /// position before the total is reported.
+        /// Accumulated seconds watched of the current video; each completed playback adds its
+        /// final position before the total is reported.
         /// </summary>
         protected int totalPlayTime { get; set; }
 
@@ -217,6 +217,9 @@ namespace MobileApp.Pages.ContentPages
                 if (previousVideo != null)
                 {
                     App.CurrentVideoId = previousVideo.Id;
+                    // A new video starts its own play record and total.
+                    App.CurrentVideoRecordId = 0;
+                    totalPlayTime = 0;
                     App.CurrentVideoUrl = await GetVideoUrl();
                     XamVideoPlayer.Source = App.CurrentVideoUrl;
                     return;
@@ -241,6 +244,9 @@ namespace MobileApp.Pages.ContentPages
                 if (nextVideo != null)
                 {
                     App.CurrentVideoId = nextVideo.Id;
+                    // A new video starts its own play record and total.
+                    App.CurrentVideoRecordId = 0;
+                    totalPlayTime = 0;
                     App.CurrentVideoUrl = await GetVideoUrl();
                     XamVideoPlayer.Source = App.CurrentVideoUrl;
                     return;

@@ -43,9 +43,10 @@ namespace MobileApp.Pages.ListViews
 						{	  	
 							await DisplayAlert("提示", saveResult.Msg, "关闭");
 							
-							// Replacing MainPage discards this page's navigation stack. The code
-							// below it still runs.
+							// Replacing MainPage discards this page's navigation stack, so the list
+							// is not bound.
 							Application.Current.MainPage = new LoginPage();
+							return;
 						}
 						else
 						{
