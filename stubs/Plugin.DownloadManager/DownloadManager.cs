@@ -39,8 +39,9 @@ namespace Plugin.DownloadManager
         {
             var download = (DownloadFile)file;
             download.Status = DownloadFileStatus.PENDING;
+            var path = PathNameForDownloadedFile?.Invoke(file) ?? Path.Combine(Path.GetTempPath(), Path.GetFileName(new Uri(download.Url).AbsolutePath));
             lock (queue) queue.Add(download);
-            Task.Run(() => Download(download));
+            Task.Run(() => Download(download, path));
         }
 
         public void Abort(IDownloadFile file)
@@ -50,14 +51,13 @@ namespace Plugin.DownloadManager
             download.Cancel.Cancel();
         }
 
-        async Task Download(DownloadFile file)
+        async Task Download(DownloadFile file, string path)
         {
             try
             {
                 var token = file.Cancel.Token;
                 token.ThrowIfCancellationRequested();
                 file.Status = DownloadFileStatus.RUNNING;
-                var path = PathNameForDownloadedFile?.Invoke(file) ?? Path.Combine(Path.GetTempPath(), Path.GetFileName(new Uri(file.Url).AbsolutePath));
                 using (var response = await client.GetAsync(file.Url, HttpCompletionOption.ResponseHeadersRead, token))
                 using (var body = await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync())
                 using (var output = File.Create(path))
