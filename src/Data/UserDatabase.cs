@@ -44,8 +44,8 @@ namespace MobileApp.Data
         /// </summary>
         public async Task<int> SaveItemAsync(Mobile_User item)
         {
-            var soredUser = await database.Table<Mobile_User>().Where(i => i.Username == item.Username).FirstOrDefaultAsync();
-            if (soredUser != null)
+            var storedUser = await database.Table<Mobile_User>().Where(i => i.Username == item.Username).FirstOrDefaultAsync();
+            if (storedUser != null)
                 return await database.UpdateAsync(item);
             else
                 return await database.InsertAsync(item);

@@ -94,7 +94,7 @@ namespace MobileApp.Pages
 			};
 			btn_show_progress.Clicked += progress_Clicked;
 
-			NoBorderButton btn_resent_updated = new NoBorderButton () {
+			NoBorderButton btn_recent_updated = new NoBorderButton () {
 				Text = "近期更新",
 				FontSize = Device.GetNamedSize (NamedSize.Large, typeof(Label)),
 				Margin = new Thickness (0),
@@ -105,10 +105,10 @@ namespace MobileApp.Pages
 				HorizontalOptions = LayoutOptions.FillAndExpand, 
 				VerticalOptions = LayoutOptions.FillAndExpand,
 			};
-			btn_resent_updated.Clicked += resentUpdated_Clicked;
+			btn_recent_updated.Clicked += recentUpdated_Clicked;
 
 			// This tile is created but never added to the grid and has no click handler.
-			NoBorderButton btn_update = new NoBorderButton () {
+			NoBorderButton btn_teacher_comments = new NoBorderButton () {
 				Text = "教师评语",
 				FontSize = Device.GetNamedSize (NamedSize.Large, typeof(Label)),
 				Margin = new Thickness (0),
@@ -157,7 +157,7 @@ namespace MobileApp.Pages
 				gd.Children.Add (btn_user_center, 0, 1);
 				gd.Children.Add (btn_show_progress, 1, 1);
 
-				gd.Children.Add (btn_resent_updated, 0, 2);
+				gd.Children.Add (btn_recent_updated, 0, 2);
 				gd.Children.Add (btn_contact_us, 1, 2);
 			} else {
 				gd.RowDefinitions.Add (new RowDefinition (){ Height = new GridLength (1, GridUnitType.Star)});
@@ -171,7 +171,7 @@ namespace MobileApp.Pages
 				gd.Children.Add (btn_show_books, 1, 0);
 				gd.Children.Add (btn_user_center, 2, 0);
 				gd.Children.Add (btn_show_progress, 0, 1);
-				gd.Children.Add (btn_resent_updated, 1, 1);
+				gd.Children.Add (btn_recent_updated, 1, 1);
 				gd.Children.Add (btn_contact_us, 2, 1);
 			}
 
@@ -259,7 +259,7 @@ namespace MobileApp.Pages
 			await Navigation.PushAsync (new PageLearningProgress());
 		}
 
-		protected async void resentUpdated_Clicked(object sender, EventArgs e){
+		protected async void recentUpdated_Clicked(object sender, EventArgs e){
 			await Navigation.PushAsync (new ListViewPageRecentUpdates());
 		}
 

@@ -88,15 +88,15 @@ namespace MobileApp.Pages.ContentPages
                             // Splits whole seconds into h/m/s; the cast drops any fraction.
                             // Example: 3725 seconds gives 1 hour, 2 minutes, 5 seconds.
                             int hours = (int)h.PlayedSeconds / 3600;
-                            int minites = ((int)h.PlayedSeconds - hours * 3600) / 60;
-                            int seconds = (int)h.PlayedSeconds - hours * 3600 - minites * 60;
+                            int minutes = ((int)h.PlayedSeconds - hours * 3600) / 60;
+                            int seconds = (int)h.PlayedSeconds - hours * 3600 - minutes * 60;
 
                             StackLayout stkInner = new StackLayout() { Orientation = StackOrientation.Horizontal };
 
                             stkInner.Children.Add(new Label() {Text=h.LessonName, HorizontalOptions=LayoutOptions.Start, VerticalOptions=LayoutOptions.Center, FontSize=16});
                             // Zero hours or minutes are omitted, but seconds always show, so 60
                             // seconds reads as "1分钟0秒".
-                            stkInner.Children.Add(new Label() {Text = "七天内已练习： " + (hours>0 ? hours + "小时" : "") + (minites>0 ? minites + "分钟" : "") + seconds + "秒", HorizontalOptions = LayoutOptions.EndAndExpand, VerticalOptions = LayoutOptions.Center, FontSize = 16 });
+                            stkInner.Children.Add(new Label() {Text = "七天内已练习： " + (hours>0 ? hours + "小时" : "") + (minutes>0 ? minutes + "分钟" : "") + seconds + "秒", HorizontalOptions = LayoutOptions.EndAndExpand, VerticalOptions = LayoutOptions.Center, FontSize = 16 });
                             stkInner.Children.Add(new Label() { Text = "最后练习时间： " + h.LastPlayTime.ToString(), HorizontalOptions = LayoutOptions.EndAndExpand, VerticalOptions = LayoutOptions.Center, FontSize = 16 });
                             stack.Children.Add(stkInner);
                         }

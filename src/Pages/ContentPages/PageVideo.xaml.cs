@@ -24,7 +24,7 @@ namespace MobileApp.Pages.ContentPages
         public PageVideo()
         {
             InitializeComponent();
-            GenarateForm();
+            GenerateForm();
         }
 
         protected override void OnAppearing()
@@ -40,7 +40,7 @@ namespace MobileApp.Pages.ContentPages
         /// Async void so the constructor can start it; the XAML source plays until the fetched URL
         /// replaces it.
         /// </summary>
-        protected async void GenarateForm()
+        protected async void GenerateForm()
         {
             // A zero record id makes the next time report start a new play record instead of
             // updating the previous video's.
@@ -148,7 +148,7 @@ namespace MobileApp.Pages.ContentPages
                 {
                     bool success;
                     string message;
-                    string RS = api.RecordVideoTime(App.CurrentVideoId, App.CurrentVideoRecordId, (decimal)time, App.CurrentToken, out success, out message);
+                    string recordReply = api.RecordVideoTime(App.CurrentVideoId, App.CurrentVideoRecordId, (decimal)time, App.CurrentToken, out success, out message);
                     if (!success)
                     {
                         var checkResult = await App.CheckSavedUser();
@@ -159,13 +159,13 @@ namespace MobileApp.Pages.ContentPages
                         }
                         else
                         {
-                            RS = api.RecordVideoTime(App.CurrentVideoId, App.CurrentVideoRecordId, (decimal)time, App.CurrentToken, out success, out message);
+                            recordReply = api.RecordVideoTime(App.CurrentVideoId, App.CurrentVideoRecordId, (decimal)time, App.CurrentToken, out success, out message);
                         }
                     }
                     // Any reply that does not parse as an integer leaves the current record id in
                     // place.
                     int recordId = 0;
-                    if (int.TryParse(RS, out recordId))
+                    if (int.TryParse(recordReply, out recordId))
                     {
                         App.CurrentVideoRecordId = recordId;
                     }

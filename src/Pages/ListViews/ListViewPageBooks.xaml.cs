@@ -68,7 +68,7 @@ namespace MobileApp.Pages.ListViews
 			}
 		}
 		
-		async void Handle_ItemTapped (object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
+		async void Handle_ItemSelected (object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
 		{
 			if (e.SelectedItem == null) 
 			{

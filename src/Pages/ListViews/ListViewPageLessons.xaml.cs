@@ -41,7 +41,7 @@ namespace MobileApp.Pages.ListViews
 
         }
 
-        async void Handle_ItemTapped(object sender, SelectedItemChangedEventArgs e)
+        async void Handle_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             if (e.SelectedItem == null)
                 return;

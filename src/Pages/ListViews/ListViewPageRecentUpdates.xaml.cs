@@ -44,7 +44,7 @@ namespace MobileApp.Pages.ListViews
 			}
 		}
 
-		async void Handle_ItemTapped(object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
+		async void Handle_ItemSelected(object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
 		{
 			// Clearing SelectedItem after navigation raises this handler again with null;
 			// returning here stops a second push.
