@@ -88,7 +88,7 @@ namespace MobileApp
 			string msg = "";
 
 
-			ICalvoVoAPI api = DependencyService.Get<ICalvoVoAPI> (); ;
+			ICalvoVoAPI api = DependencyService.Get<ICalvoVoAPI> ();
 			CheckSavedUserResultType type;
 
 			if (api != null) {

@@ -19,7 +19,7 @@ namespace MobileApp.KnowledgeBaseEntities
                 if (Name.Length > 0)
                 {
                     // Throws if Name is only separators, as the split leaves no entries.
-                    string[] Names = Name.Split(new string[] { "|||" }, StringSplitOptions.RemoveEmptyEntries); ;
+                    string[] Names = Name.Split(new string[] { "|||" }, StringSplitOptions.RemoveEmptyEntries);
                     return Names[0];
                 }
                 else

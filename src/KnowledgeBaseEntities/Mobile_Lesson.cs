@@ -18,7 +18,7 @@ namespace MobileApp.KnowledgeBaseEntities
                 // Throws when Name is null.
                 if (Name.Length > 0)
                 {
-                    string[] Names = Name.Split(new string[] { "|||" }, StringSplitOptions.RemoveEmptyEntries); ;
+                    string[] Names = Name.Split(new string[] { "|||" }, StringSplitOptions.RemoveEmptyEntries);
                     return Names[0];
                 }
                 else

@@ -55,8 +55,7 @@ namespace MobileApp.Pages
                         {
                             //在本地库中，保存原始密码
                             result.Password = EntryPassword.Text;
-                            Task<int> saveTask = App.UserDataBase.SaveItemAsync(result);
-                            int dbResult = await saveTask;
+                            int dbResult = await App.UserDataBase.SaveItemAsync(result);
                             if (dbResult > 0)
                             {
                                 LabelMessage.Text = msg;

@@ -59,8 +59,7 @@ namespace MobileApp.Pages.ContentPages
                         Image im = new Image() { Source = "logo.png" };
                         im.HorizontalOptions = LayoutOptions.CenterAndExpand;
                         im.VerticalOptions = LayoutOptions.Start;
-                        Image image = im;
-                        stackWrapper.Children.Add(image);
+                        stackWrapper.Children.Add(im);
                         
 
                         StackLayout stackTitle = new StackLayout() { Spacing = 20 };

@@ -45,10 +45,8 @@ namespace MobileApp.Pages.ContentPages
             // A zero record id makes the next time report start a new play record instead of
             // updating the previous video's.
             App.CurrentVideoRecordId = 0;
-            VideoPlayer player = XamVideoPlayer;
-            string videoUrl = await GetVideoUrl();
-            App.CurrentVideoUrl = videoUrl;
-            player.Source = videoUrl;
+            App.CurrentVideoUrl = await GetVideoUrl();
+            XamVideoPlayer.Source = App.CurrentVideoUrl;
         }
 
         /// <summary>
@@ -96,7 +94,7 @@ namespace MobileApp.Pages.ContentPages
         /// </summary>
         protected override void LayoutChildren(double x, double y, double width, double height)
         {
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 double videoHeight = height;
                 double videoWidth = width;
@@ -148,7 +146,7 @@ namespace MobileApp.Pages.ContentPages
                 {
                     bool success;
                     string message;
-                    string recordReply = api.RecordVideoTime(App.CurrentVideoId, App.CurrentVideoRecordId, (decimal)time, App.CurrentToken, out success, out message);
+                    string recordReply = api.RecordVideoTime(App.CurrentVideoId, App.CurrentVideoRecordId, time, App.CurrentToken, out success, out message);
                     if (!success)
                     {
                         var checkResult = await App.CheckSavedUser();
@@ -159,7 +157,7 @@ namespace MobileApp.Pages.ContentPages
                         }
                         else
                         {
-                            recordReply = api.RecordVideoTime(App.CurrentVideoId, App.CurrentVideoRecordId, (decimal)time, App.CurrentToken, out success, out message);
+                            recordReply = api.RecordVideoTime(App.CurrentVideoId, App.CurrentVideoRecordId, time, App.CurrentToken, out success, out message);
                         }
                     }
                     // Any reply that does not parse as an integer leaves the current record id in

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using MobileApp.Pages.ContentPages;
 using MobileApp.KnowledgeBaseEntities;
-using Octane.Xam.VideoPlayer;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -51,8 +50,6 @@ namespace MobileApp.Pages.ListViews
                 return;
 
             Mobile_Video selectedVideo = (Mobile_Video)((ListView)sender).SelectedItem;
-
-            var API = DependencyService.Get<ICalvoVoAPI>();
 
             // Set before PageVideo is constructed so the new page sees the chosen video.
             App.CurrentVideoId = selectedVideo.Id;
