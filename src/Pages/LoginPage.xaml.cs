@@ -1,5 +1,4 @@
 using System;
-using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MobileApp.ProfileEntities;
